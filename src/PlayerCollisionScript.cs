@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public abstract class PlayerCollisionScript : MonoBehaviour
+{
+    /// <summary>
+    /// Only colliders tagged "Player" trigger; any other object passing through is ignored.
+    /// </summary>
+    private void OnTriggerEnter(Collider other)
+    {
+        if (other.gameObject.CompareTag("Player"))
+        {
+            OnPlayerCollision();
+        }
+    }
+
+    protected abstract void OnPlayerCollision();
+}
