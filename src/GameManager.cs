@@ -102,9 +102,6 @@ public class GameManager : MonoBehaviour
     {
       currentSegmentSpeed = Math.Max(currentSegmentSpeed, minSpeed);
     }
-    // This overrides the property's own multiplier with a minSpeed base; a minSpeed of zero gives
-    // infinity or NaN.
-    ScoreManager.Instance.ScoreMultiplier = currentSegmentSpeed / minSpeed;
   }
 
   public static void LoadGameScene()

@@ -90,8 +90,8 @@ public class ScoreListDisplay : MonoBehaviour
     LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponent<RectTransform>());
 
     // Scrolls to the player's share of the list; e.g. rank 5 of 20 gives t 0.25 and scroll 0.75.
-    // An empty list divides by zero; the clamp bounds infinity, but NaN passes through it.
-    var t = _rank / (float)scoreDatas.Length;
+    // An empty list counts as one row, so the player's lone row is shown at the top.
+    var t = _rank / (float)Math.Max(scoreDatas.Length, 1);
     t = Math.Max(0, Math.Min(t, 1));
     Scrollbar.verticalNormalizedPosition = 1 - t;
   }
