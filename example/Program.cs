@@ -73,6 +73,7 @@ public static class Scene
     Set(path, "initalStepCount", 10);
 
     var spawner = new GameObject("SegmentSpawner").AddComponent<SegmentSpawner>();
+    spawner.transform.position = new Vector3(0, 0, 40);
     var heal = Scrolling("HealSegment");
     Obstacle(heal, 1, 1, 1, 1, -1).AddComponent<DestroyOnPlayerCollision>();
     Set(spawner, "harmlessSegments", new[] { Prefab(Scrolling("PlainSegment")), Prefab(heal) });

@@ -11,7 +11,6 @@ namespace UnityEngine
   {
     public float x, y, z;
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-    public static Vector3 zero => new Vector3(0, 0, 0);
     public static Vector3 back => new Vector3(0, 0, -1);
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -70,7 +69,7 @@ namespace UnityEngine
     public WaitForSecondsRealtime(float time) => until = Time.now + time;
   }
 
-  public enum KeyCode { None, A, D, S, LeftArrow, RightArrow, DownArrow, Escape, F3 }
+  public enum KeyCode { A, D, S, LeftArrow, RightArrow, DownArrow, Escape, F3 }
 
   public static class Input
   {
