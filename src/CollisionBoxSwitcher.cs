@@ -76,8 +76,8 @@ public class CollisionBoxSwitcher : MonoBehaviour
   }
 
   /// <summary>
-  /// Left beats right beats down when several are held; both arrow and letter keys map to the arrow
-  /// code. Dead players always get neutral.
+  /// Left beats right beats down when several are held; the key held is returned, the arrow before
+  /// the letter, so Update can check that same key. Dead players always get neutral.
   /// </summary>
   public KeyCode? GetNewActiveButton()
   {
@@ -88,15 +88,15 @@ public class CollisionBoxSwitcher : MonoBehaviour
 
     if (Input.GetKey(KeyCode.LeftArrow) || Input.GetKey(KeyCode.A))
     {
-      return KeyCode.LeftArrow;
+      return Input.GetKey(KeyCode.LeftArrow) ? KeyCode.LeftArrow : KeyCode.A;
     }
     if (Input.GetKey(KeyCode.RightArrow) || Input.GetKey(KeyCode.D))
     {
-      return KeyCode.RightArrow;
+      return Input.GetKey(KeyCode.RightArrow) ? KeyCode.RightArrow : KeyCode.D;
     }
     if (Input.GetKey(KeyCode.DownArrow) || Input.GetKey(KeyCode.S))
     {
-      return KeyCode.DownArrow;
+      return Input.GetKey(KeyCode.DownArrow) ? KeyCode.DownArrow : KeyCode.S;
     }
     return null;
   }

@@ -155,6 +155,8 @@ public class GameTests : IDisposable
     Assert.True(Live("SparklesLeft").GetComponent<ParticleSystem>().emission.enabled);
     Assert.False(Live("SparklesRight").GetComponent<ParticleSystem>().emission.enabled);
     Assert.True(Live("GrindingSound").GetComponent<AudioSource>().isPlaying);
+    Run("release A", "wait 0.1", "hold A", "wait 0.1");
+    Assert.Equal(new[] { "Right" }, Hitboxes());
     Run("release A", "release D", "hold S", "wait 1");
     Assert.Equal(new[] { "Down" }, Hitboxes());
     Assert.True(animator.GetBool("Duck"));
