@@ -123,7 +123,8 @@ public class PlayerHealth : MonoBehaviour
     source.pitch = UnityEngine.Random.Range(PitchRandomMin, PitchRandomMax);
     source.Play();
     // Each sound gets its own temporary object so overlapping hits do not cut each other off.
-    Destroy(newGameObject, source.clip.length);
+    // A pitch below 1 plays the clip longer than its length.
+    Destroy(newGameObject, source.clip.length / source.pitch);
   }
 
   public AudioClip GetRandomChickenSound() => ChickenHitSounds[UnityEngine.Random.Range(0, ChickenHitSounds.Length)];

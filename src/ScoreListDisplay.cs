@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -44,7 +45,7 @@ public class ScoreListDisplay : MonoBehaviour
 
 
 
-    var www = UnityWebRequest.Get("https://leaderboard.example/scorespacejam/get_score_top.php");
+    using var www = UnityWebRequest.Get("https://leaderboard.example/scorespacejam/get_score_top.php");
     yield return www.SendWebRequest();
 
     // On failure only the log is written; the list stays empty and just the player row can show.
@@ -142,7 +143,7 @@ public class ScoreListDisplay : MonoBehaviour
     Dictionary<string, string> form = new Dictionary<string, string>();
     form.Add("score", score.ToString());
 
-    var www = UnityWebRequest.Post("https://leaderboard.example/scorespacejam/get_rank.php", form);
+    using var www = UnityWebRequest.Post("https://leaderboard.example/scorespacejam/get_rank.php", form);
 
     yield return www.SendWebRequest();
 
@@ -163,10 +164,10 @@ public class ScoreListDisplay : MonoBehaviour
   {
     Dictionary<string, string> form = new Dictionary<string, string>();
     form.Add("nickname", playerScore.nickname);
-    // The float is formatted with the current culture, so a comma decimal separator is possible.
-    form.Add("score", playerScore.score.ToString());
+    // The float is formatted with the invariant culture, so the decimal separator is always a point.
+    form.Add("score", playerScore.score.ToString(CultureInfo.InvariantCulture));
 
-    var www = UnityWebRequest.Post("https://leaderboard.example/scorespacejam/put_score.php", form);
+    using var www = UnityWebRequest.Post("https://leaderboard.example/scorespacejam/put_score.php", form);
 
     yield return www.SendWebRequest();
 

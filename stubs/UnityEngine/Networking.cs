@@ -10,7 +10,7 @@ namespace UnityEngine.Networking
   /// <summary>
   /// Sends for real; when LEADERBOARD_URL is set, its scheme, host and port replace the request's.
   /// </summary>
-  public class UnityWebRequest
+  public class UnityWebRequest : IDisposable
   {
     private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
     private HttpRequestMessage request;
@@ -49,6 +49,8 @@ namespace UnityEngine.Networking
       }
       return new UnityWebRequestAsyncOperation();
     }
+
+    public void Dispose() => request.Dispose();
   }
 
   public class DownloadHandler
