@@ -7,7 +7,7 @@ public abstract class PlayerCollisionScript : MonoBehaviour
     /// </summary>
     private void OnTriggerEnter(Collider other)
     {
-        if (other.gameObject.CompareTag("Player"))
+        if (other.gameObject.CompareTag(PlayerManager.PlayerTag))
         {
             OnPlayerCollision();
         }

@@ -65,7 +65,7 @@ public class GameTests : IDisposable
   private static GameObject Live(string name) => Engine.Objects.FirstOrDefault(o => o.name == name && o.activeInHierarchy);
   private static List<GameObject> Segments() => Engine.Objects.Where(o => o.name.EndsWith("Segment(Clone)")).ToList();
   private static List<GameObject> Track() => Engine.Objects.Where(o => o.name == "StraightTrack(Clone)").ToList();
-  private static string[] Hitboxes() => Engine.Objects.Where(o => o.CompareTag("Player") && o.GetComponent<Collider>()?.enabled == true).Select(o => o.name).ToArray();
+  private static string[] Hitboxes() => Engine.Objects.Where(o => o.CompareTag(PlayerManager.PlayerTag) && o.GetComponent<Collider>()?.enabled == true).Select(o => o.name).ToArray();
 
   /// <summary>
   /// The nearest obstacle ahead of the cart that takes (or, with a negative damage, gives) a life.
