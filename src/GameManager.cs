@@ -145,8 +145,7 @@ public class GameManager : MonoBehaviour
   /// </summary>
   public IEnumerator OpenSetPlayerNameWindow()
   {
-    var so = Instantiate(EnterNameWindow, UIManager.instance.Canvas.transform);
-    var nameSetter = so.GetComponent<NameSetter>();
+    var nameSetter = Instantiate(EnterNameWindow, UIManager.instance.Canvas.transform).GetComponent<NameSetter>();
     while (!nameSetter.NameHasBeenSet)
     {
       yield return null;

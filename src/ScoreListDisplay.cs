@@ -154,9 +154,8 @@ public class ScoreListDisplay : MonoBehaviour
     else
     {
       Debug.Log(www.downloadHandler.text);
-      var nuString = www.downloadHandler.text;
       // Throws if the response is not a plain integer; on failure _rank keeps its earlier value.
-      _rank = Int32.Parse(nuString);
+      _rank = Int32.Parse(www.downloadHandler.text);
     }
   }
 
