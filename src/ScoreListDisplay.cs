@@ -105,14 +105,7 @@ public class ScoreListDisplay : MonoBehaviour
     /// </summary>
     public static T[] GetJsonArray<T>(string json)
     {
-      string[] nestedJson = new string[2]
-      {
-        "{ \"array\": ",
-        "}"
-      };
-      var jsonString = nestedJson[0] + json + nestedJson[1];
-
-      Wrapper<T> wrapper = JsonUtility.FromJson<Wrapper<T>>(jsonString);
+      Wrapper<T> wrapper = JsonUtility.FromJson<Wrapper<T>>("{ \"array\": " + json + "}");
       return wrapper.array;
     }
 
